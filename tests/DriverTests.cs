@@ -85,7 +85,7 @@ namespace SOLNOTEC.Tests
             using (var driver = Host.start())
             {
                 Assert.Null(Host.apply(driver, "URL=", "Value=data.0.t", "Seconds=120"));
-                Assert.True(Host.until(() => File.Exists(Host.stateFile)));
+                Assert.True(Host.until(() => new FileInfo(Host.stateFile) is { Exists: true, Length: > 0 }));
             }
             var args = new DriverControllerCreationArgs();
             using (new Extension(args, new DriverImplementationResources()))
