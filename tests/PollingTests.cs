@@ -33,6 +33,7 @@ namespace SOLNOTEC.Tests
         [InlineData("{\"data\":[{\"t\":1}]}", "data.1.t", false, 0)]
         [InlineData("{\"data\":{\"t\":1}}", "data.x", false, 0)]
         [InlineData("temp: -3.25F", "", true, -3.25)]
+        [InlineData("21,5 C", "", true, 21.5)]
         [InlineData("{\"t\":{\"v\":-4}}", "t", true, -4)]
         [InlineData("71.5", "t", false, 0)]
         [InlineData("no number", "", false, 0)]

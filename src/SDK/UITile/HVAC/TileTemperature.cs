@@ -178,7 +178,7 @@ namespace SOLNOTEC.SDK.UITile.HVAC
             // Takes the first optionally negative integer or decimal in the text, e.g. 'temp:
             // -3.25F' gives -3.25, and '+5' matches '5'.
             var match = Regex.Match(text ?? string.Empty, "-?\\d+(?:[.,]\\d+)?");
-            return match.Success && double.TryParse(match.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+            return match.Success && double.TryParse(match.Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
     }
 }
