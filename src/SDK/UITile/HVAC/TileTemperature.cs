@@ -27,12 +27,12 @@ namespace SOLNOTEC.SDK.UITile.HVAC
         
         private bool celsiusValue;
         private int failed;
-        private string savedURL;
+        private string savedConfig;
         /// <summary>
-        /// savedURL holds the whole configuration signature, not just the URL; null means polling
+        /// savedConfig holds the whole configuration signature; null means polling
         /// is stopped.
         /// </summary>
-        public bool isConfigured { get { return savedURL != null; } }
+        public bool isConfigured { get { return savedConfig != null; } }
         private readonly SOLNOTECHttp http = new SOLNOTECHttp(false, true);
         private readonly SOLNOTECPolling polling = new SOLNOTECPolling();
         private string savedPath = String.Empty;
@@ -64,7 +64,7 @@ namespace SOLNOTEC.SDK.UITile.HVAC
             value = (value ?? string.Empty).Trim();
             token = (token ?? string.Empty).Trim();
             // An empty URL stops polling and clears the signature, yet still counts as success.
-            if (url.Length == 0) { polling.Stop(); savedURL = null; return true; }
+            if (url.Length == 0) { polling.Stop(); savedConfig = null; return true; }
             if (!url.Contains("://")) { url = "http://" + url; }
             if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https")) { return false; }
             // Clamps the interval, e.g. 10 becomes 30 and 7200 becomes 3600.
@@ -72,7 +72,7 @@ namespace SOLNOTEC.SDK.UITile.HVAC
             string config = $"{uri.AbsoluteUri}|{value}|{celsius}|{token}|{seconds}";
             // An identical signature returns without re-linking or restarting polling; a change to
             // any part, including the token, reconfigures.
-            if (config == savedURL) { return true; }
+            if (config == savedConfig) { return true; }
             
             http.onException = onException;
             if (!http.Link(uri.GetLeftPart(UriPartial.Authority), 10, "application/json")) { return false; }
@@ -88,7 +88,7 @@ namespace SOLNOTEC.SDK.UITile.HVAC
             savedValue = value;
             celsiusValue = celsius;
             failed = 0;
-            savedURL = config;
+            savedConfig = config;
             polling.onException = onException;
             polling.Start(seconds);
             // Polls at once instead of waiting a full interval.
