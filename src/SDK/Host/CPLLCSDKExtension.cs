@@ -36,7 +36,7 @@ namespace SOLNOTEC.SDK.Host
         /// Starts true and is cleared by the first apply that is neither Cancel nor the summary
         /// step, so showPin can only be set on that first apply.
         /// </summary>
-        private bool useWC = true;
+        private bool firstApply = true;
         private readonly CPLLCSDKLinker sLinker;
         /// <summary>
         /// Valid for the current apply only; lets handleApplyConfigurationItemsReturn drop 'Invalid
@@ -229,10 +229,10 @@ namespace SOLNOTEC.SDK.Host
         protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
         {
             if (onConsole != null) { onConsole($"ApplyConfigurationItems(action = {action}, stepId = '{stepId}')"); }
-            // showPin must be computed before useWC is cleared on the next line; otherwise it
+            // showPin must be computed before firstApply is cleared on the next line; otherwise it
             // could never become true.
-            showPin = useWC && action == DataDrivenConfigurationController.ApplyConfigurationAction.InitialExpansion;
-            if (action != DataDrivenConfigurationController.ApplyConfigurationAction.Cancel && stepId != "SOLNOTEC-Summary") { useWC = false; }
+            showPin = firstApply && action == DataDrivenConfigurationController.ApplyConfigurationAction.InitialExpansion;
+            if (action != DataDrivenConfigurationController.ApplyConfigurationAction.Cancel && stepId != "SOLNOTEC-Summary") { firstApply = false; }
             
             // The summary step returns null without any base processing.
             if (stepId == "SOLNOTEC-Summary") { return null; }
