@@ -33,7 +33,7 @@ namespace SOLNOTEC.SDK.UITile.HVAC
         /// getDevice and getSettings are static because they run before the base constructor, which
         /// stores the device that is cast back below.
         /// </summary>
-        public Extension(DriverControllerCreationArgs args, DriverImplementationResources resources) : base(args, resources, getDevice(), getSettings(), "Suite UI Tile HVAC")
+        public Extension(DriverControllerCreationArgs args, DriverImplementationResources resources) : base(args, resources, getDevice(), getSettings(), device)
         {
             try
             {
@@ -81,7 +81,7 @@ namespace SOLNOTEC.SDK.UITile.HVAC
 
         private static CPLLCHVACDevice getDevice()
         {
-            return new TileThermostat { Name = "Suite UI Tile HVAC", URL = "http://192.168.0.13/my/tile.php" };
+            return new TileThermostat { Name = device, URL = "http://192.168.0.13/my/tile.php" };
         }
 
         private static CPLLCSDKDeviceSettings getSettings()
